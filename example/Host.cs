@@ -59,6 +59,10 @@ public class Host
         Input.Down.Clear();
     }
 
+    // The machine's done label and time-left label
+    public static string[] Labels(InteractableAutoPackOpener machine) =>
+        [machine.m_AutoCardOpenerUI.m_DoneGrp.GetComponentInChildren<TMPro.TextMeshProUGUI>().text, machine.m_AutoCardOpenerUI.m_ProcessingTimeLeft.text];
+
     // Frames until the machine has opened every stored pack
     public void RunMachine(InteractableAutoPackOpener machine)
     {

@@ -52,9 +52,5 @@ host.PressDebugKeybind();
 Console.WriteLine("\n== Quitting");
 host.PluginObject.SendMessage("OnDisable");
 
-void PrintLabels()
-{
-    string done = machine.m_AutoCardOpenerUI.m_DoneGrp.GetComponentInChildren<TMPro.TextMeshProUGUI>().text;
-    string timeLeft = machine.m_AutoCardOpenerUI.m_ProcessingTimeLeft.text;
-    Console.WriteLine($"Machine labels: \"{done.Replace("\n", "\\n")}\", \"{timeLeft.Replace("\n", "\\n")}\"");
-}
+void PrintLabels() =>
+    Console.WriteLine($"Machine labels: {string.Join(", ", Host.Labels(machine).Select(label => $"\"{label.Replace("\n", "\\n")}\""))}");

@@ -45,9 +45,6 @@ public class JobTests : IDisposable
         host.RunMachine(machine);
     }
 
-    private static string[] Labels(InteractableAutoPackOpener machine) =>
-        [machine.m_AutoCardOpenerUI.m_DoneGrp.GetComponentInChildren<TMPro.TextMeshProUGUI>().text, machine.m_AutoCardOpenerUI.m_ProcessingTimeLeft.text];
-
     [Fact]
     public void Job1_LoadsSettingsAndPatches_UnloadRemovesThem()
     {
@@ -134,13 +131,13 @@ public class JobTests : IDisposable
     public void Job6_LabelsShowTheReturnedCount()
     {
         HoldBackTwoPacks();
-        Assert.Equal(["1 packs opened\n[2 returned]", "0 packs left\n[2 returned]"], Labels(machine));
+        Assert.Equal(["1 packs opened\n[2 returned]", "0 packs left\n[2 returned]"], Host.Labels(machine));
         machine.OnMouseButtonUp();
         host.Frame();
-        Assert.Equal(["1 packs opened\n[0 returned]", "0 packs left\n[0 returned]"], Labels(machine));
+        Assert.Equal(["1 packs opened\n[0 returned]", "0 packs left\n[0 returned]"], Host.Labels(machine));
         Settings.Instance.DisplayReturnedAmount.Value = false;
         host.Frame();
-        Assert.Equal(["1 packs opened", "0 packs left"], Labels(machine));
+        Assert.Equal(["1 packs opened", "0 packs left"], Host.Labels(machine));
     }
 
     [Fact]
