@@ -62,6 +62,7 @@ namespace BepInEx.Configuration
         private readonly string path;
         private readonly Dictionary<string, string> fileValues = [];
         private readonly List<(string Section, string Key, string Description, string Value)> entries = [];
+        private bool rewrite;
 
         public ConfigFile(string configPath)
         {
@@ -76,14 +77,20 @@ namespace BepInEx.Configuration
             }
         }
 
-        // The player's value where the file has one, else the default; the file is written again with every entry bound so far
+        // The player's value where the file has one, else the default. From the first missing entry on,
+        // the file is written again with every entry bound so far; a complete file is left as it is
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
-            string text = fileValues.GetValueOrDefault(section + "." + key) ?? Convert.ToString(defaultValue, CultureInfo.InvariantCulture)!;
+            string? text = fileValues.GetValueOrDefault(section + "." + key);
+            rewrite |= text == null;
+            text ??= Convert.ToString(defaultValue, CultureInfo.InvariantCulture)!;
             entries.Add((section, key, description, text));
-            Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-            File.WriteAllLines(path, entries.GroupBy(e => e.Section).SelectMany(s =>
-                s.SelectMany(e => new[] { "", "# " + e.Description, $"{e.Key} = {e.Value}" }).Prepend($"[{s.Key}]")));
+            if (rewrite)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+                File.WriteAllLines(path, entries.GroupBy(e => e.Section).SelectMany(s =>
+                    s.SelectMany(e => new[] { "", "# " + e.Description, $"{e.Key} = {e.Value}" }).Prepend($"[{s.Key}]")));
+            }
             object value = typeof(T) == typeof(KeyboardShortcut) ? KeyboardShortcut.Parse(text) : Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
             return new ConfigEntry<T>((T)value);
         }
