@@ -52,7 +52,7 @@ public class MachineQueue
 public class MachineRef(InteractableAutoPackOpener machine) : IEquatable<MachineRef>
 {
     internal InteractableAutoPackOpener? Machine { get; } = machine;
-    public Vector3 Position => Machine?.transform.position ?? Vector3.zero;
+    public Vector3 Position => Machine != null ? Machine.transform.position : Vector3.zero;
     public MachineQueue Queue => StoredPackData.Instance.Machines[this];
     internal string PositionString => Position.FormattedString();
 
