@@ -72,37 +72,37 @@ internal static class PackOpenerPatches
             if (__instance.m_IsBoxedUp) return;
             MachineQueue machineQueue = StoredPackData.Instance.GetOrAddMachine(__instance).Queue;
 
-            TMPro.TextMeshProUGUI label = __instance.m_AutoCardOpenerUI.m_DoneGrp.GetComponentInChildren<TMPro.TextMeshProUGUI>();
-            TMPro.TextMeshProUGUI label2 = __instance.m_AutoCardOpenerUI.m_ProcessingTimeLeft;
-            if (!label.text.EndsWith($"\n[{machineQueue.QueuedItems.Count} returned]"))
+            TMPro.TextMeshProUGUI doneLabel = __instance.m_AutoCardOpenerUI.m_DoneGrp.GetComponentInChildren<TMPro.TextMeshProUGUI>();
+            TMPro.TextMeshProUGUI timeLeftLabel = __instance.m_AutoCardOpenerUI.m_ProcessingTimeLeft;
+            if (!doneLabel.text.EndsWith($"\n[{machineQueue.QueuedItems.Count} returned]"))
             {
-                if (label.text.EndsWith("]"))
+                if (doneLabel.text.EndsWith("]"))
                 {
-                    label.text = label.text.Substring(0, label.text.LastIndexOf('[') - 1).TrimEnd();
+                    doneLabel.text = doneLabel.text.Substring(0, doneLabel.text.LastIndexOf('[') - 1).TrimEnd();
                 }
-                label.text += $"\n[{machineQueue.QueuedItems.Count} returned]";
+                doneLabel.text += $"\n[{machineQueue.QueuedItems.Count} returned]";
             }
             
-            if (!label2.text.EndsWith($"\n[{machineQueue.QueuedItems.Count} returned]"))
+            if (!timeLeftLabel.text.EndsWith($"\n[{machineQueue.QueuedItems.Count} returned]"))
             {
-                if (label2.text.EndsWith("]"))
+                if (timeLeftLabel.text.EndsWith("]"))
                 {
-                    label2.text = label2.text.Substring(0, label2.text.LastIndexOf('[') - 1).TrimEnd();
+                    timeLeftLabel.text = timeLeftLabel.text.Substring(0, timeLeftLabel.text.LastIndexOf('[') - 1).TrimEnd();
                 }
-                label2.text += $"\n[{machineQueue.QueuedItems.Count} returned]";
+                timeLeftLabel.text += $"\n[{machineQueue.QueuedItems.Count} returned]";
             }
         }
         else
         {
-            TMPro.TextMeshProUGUI label = __instance.m_AutoCardOpenerUI.m_DoneGrp.GetComponentInChildren<TMPro.TextMeshProUGUI>();
-            TMPro.TextMeshProUGUI label2 = __instance.m_AutoCardOpenerUI.m_ProcessingTimeLeft;
-            if (label.text.EndsWith("]"))
+            TMPro.TextMeshProUGUI doneLabel = __instance.m_AutoCardOpenerUI.m_DoneGrp.GetComponentInChildren<TMPro.TextMeshProUGUI>();
+            TMPro.TextMeshProUGUI timeLeftLabel = __instance.m_AutoCardOpenerUI.m_ProcessingTimeLeft;
+            if (doneLabel.text.EndsWith("]"))
             {
-                label.text = label.text.Substring(0, label.text.LastIndexOf('[') - 1).TrimEnd();
+                doneLabel.text = doneLabel.text.Substring(0, doneLabel.text.LastIndexOf('[') - 1).TrimEnd();
             }
-            if (label2.text.EndsWith("]"))
+            if (timeLeftLabel.text.EndsWith("]"))
             {
-                label2.text = label2.text.Substring(0, label2.text.LastIndexOf('[') - 1).TrimEnd();
+                timeLeftLabel.text = timeLeftLabel.text.Substring(0, timeLeftLabel.text.LastIndexOf('[') - 1).TrimEnd();
             }
         }
     }
