@@ -1,4 +1,4 @@
-// The example: the host plays each job of the mod once through the stand-ins.
+// The example: the host plays each feature of the mod once through the stand-ins.
 // Arguments: the number of packs the machine opens, and the seed of the game's roll. The settings come from the config file.
 using TCGShopBetterPackOpener;
 using TCGShopBetterPackOpener.Utils;

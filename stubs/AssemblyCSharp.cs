@@ -1,5 +1,5 @@
 // Stand-in for the game TCG Card Shop Simulator (Assembly-CSharp), in the global namespace as the game has it:
-// just the game's part of each job of the mod. Every method that the mod patches is public and NoInlining,
+// just the game's part of each feature of the mod. Every method that the mod patches is public and NoInlining,
 // so that Harmony's patches take effect. Cards are rolled with CardOpeningSequence.Roll, which the host may seed.
 using System;
 using System.Collections.Generic;
@@ -201,7 +201,7 @@ public class InteractableAutoPackOpener : MonoBehaviour
         m_AutoCardOpenerUI.m_ProcessingTimeLeft.text = $"{m_StoredItemList.Count} packs left";
     }
 
-    // The game's own handling of a click is no part of the mod's jobs
+    // The game's own handling of a click is no part of the mod's features
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OnMouseButtonUp() { }
 }
@@ -221,7 +221,7 @@ public class CGameManager : MonoBehaviour
 {
     public int m_CurrentSaveLoadSlotSelectedIndex;
 
-    // The game's own save holds nothing that the mod's jobs read
+    // The game's own save holds nothing that the mod's features read
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SaveGameData(int saveSlotIndex) => m_CurrentSaveLoadSlotSelectedIndex = saveSlotIndex;
 

@@ -12,8 +12,8 @@ using Xunit;
 
 namespace BetterPackOpener.Tests;
 
-// One test a job of ../shared/JOBS.md, through the plug-in as the example host joins it, then the rules they rest on
-public class JobTests : IDisposable
+// One test a feature of the mod, through the plug-in as the example host joins it, then the rules they rest on
+public class PluginTests : IDisposable
 {
     private static readonly Vector3 Position = new(1.5f, 0, -2.25f);
     private readonly string folder = Directory.CreateTempSubdirectory().FullName;
@@ -21,7 +21,7 @@ public class JobTests : IDisposable
     private Host host;
     private readonly InteractableAutoPackOpener machine;
 
-    public JobTests()
+    public PluginTests()
     {
         Environment.CurrentDirectory = folder;
         Application.persistentDataPath = folder;
@@ -46,7 +46,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job1_LoadsSettingsAndPatches_UnloadRemovesThem()
+    public void LoadsSettingsAndPatches_UnloadRemovesThem()
     {
         string configPath = $"BepInEx/config/{Plugin.PluginGuid}.cfg";
         string config = File.ReadAllText(configPath);
@@ -67,7 +67,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job2_HoldsBackMatchingPacks_NothingWhileDisabled()
+    public void HoldsBackMatchingPacks_NothingWhileDisabled()
     {
         HoldBackTwoPacks();
         MachineQueue queue = Queue(machine);
@@ -84,7 +84,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job3_ClickHandsHeldPacksToPlayer()
+    public void ClickHandsHeldPacksToPlayer()
     {
         machine.OnMouseButtonUp();
         Assert.Empty(host.Player.m_HoldItemList);
@@ -99,7 +99,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job4_EachFrameOpensOneHeldPack_UntilNoneCanOpen()
+    public void EachFrameOpensOneHeldPack_UntilNoneCanOpen()
     {
         HoldBackTwoPacks();
         machine.OnMouseButtonUp();
@@ -113,7 +113,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job5_ReturnedPacksHoldTheHeldCards_OthersRollAsUsual()
+    public void ReturnedPacksHoldTheHeldCards_OthersRollAsUsual()
     {
         HoldBackTwoPacks();
         List<List<CardData>> held = Queue(machine).QueuedPacks[ECollectionPackType.RareCardPack].ToList();
@@ -128,7 +128,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job6_LabelsShowTheReturnedCount()
+    public void LabelsShowTheReturnedCount()
     {
         HoldBackTwoPacks();
         Assert.Equal(["1 packs opened\n[2 returned]", "0 packs left\n[2 returned]"], Host.Labels(machine));
@@ -141,7 +141,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job7_SavesQueuesByPosition_LogsFailure()
+    public void SavesQueuesByPosition_LogsFailure()
     {
         HoldBackTwoPacks();
         Queue(machine).QueuedPacks[ECollectionPackType.BasicCardPack] = [];
@@ -161,7 +161,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job8_LoadGivesQueuesBackWithin0_1()
+    public void LoadGivesQueuesBackWithin0_1()
     {
         HoldBackTwoPacks();
         host.GameManager.SaveGameData(1);
@@ -179,7 +179,7 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job9_DebugKeybindTogglesOverlay()
+    public void DebugKeybindTogglesOverlay()
     {
         HoldBackTwoPacks();
         machine.OnMouseButtonUp();
